@@ -253,7 +253,7 @@ namespace MSFS
 
                 ChangeServerState(ServerState.Listening);
 
-                while (state != ServerState.Stopping)
+                while (!finished)
                 {
                     long Now = ((DateTimeOffset)DateTime.Now).ToUnixTimeSeconds();
 
@@ -273,6 +273,7 @@ namespace MSFS
                     catch (Exception e)
                     {
                         Console.WriteLine("Server.Run exception : " + e.Message);
+                        udpCommPacket = null;
                     }
 
                     if (udpCommPacket != null && udpCommPacket.Length > 0)
