@@ -44,9 +44,11 @@ namespace MSFS
         {
             this.hWnd = hWnd;
             Connect();
-            // System.Timers.Timer raises Elapsed on a thread-pool thread, so the retry in OnTimer
-            // runs off the UI thread.
+            // Elapsed is raised on the window's thread, which also pumps ReceiveMessage, so the
+            // retry in OnTimer never replaces simconnect while it is in use there. Without a window
+            // it runs on a thread-pool thread.
             timer = new System.Timers.Timer(2000);
+            timer.SynchronizingObject = System.Windows.Forms.Control.FromHandle(hWnd);
             timer.Elapsed += OnTimer;
             timer.AutoReset = true;
             timer.Enabled = true;
@@ -228,8 +230,8 @@ namespace MSFS
 
         /// <summary>
         /// Call this from the window procedure when WM_USER_SIMCONNECT arrives. All SimConnect
-        /// callbacks below run inside this call. Any exception is swallowed, so a failing callback
-        /// does not reach the caller.
+        /// callbacks below run inside this call. Any exception, such as a broken link, ends the
+        /// session without reaching the caller, and the timer then rebuilds it.
         /// </summary>
         public void ReceiveMessage()
         {
@@ -241,6 +243,7 @@ namespace MSFS
                 }
             } catch (Exception)
             {
+                Disconnect();
             }
         }
 
@@ -559,19 +562,19 @@ namespace MSFS
 
         /// <summary>
         /// The vertical speed target is in feet per minute, while MainData.verticalSpeed is in feet
-        /// per second. For example, 10 ft/s equals 600 ft/min. On A320 titles the VS panel mode is
-        /// also switched on.
+        /// per second. For example, 10 ft/s equals 600 ft/min. A descent is negative and goes as its
+        /// two's complement. On A320 titles the VS panel mode is also switched on.
         /// </summary>
         public void OnAutopilotVerticalSpeed(double verticalSpeed)
         {
             
             if (Data.plane != null && Data.plane.ToLower().Contains("320"))
             {
-                this.simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.KEY_AP_VS_VAR_SET_ENGLISH, (uint)(uint)verticalSpeed, NOTIFICATION_GROUPS.GROUP0, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
+                this.simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.KEY_AP_VS_VAR_SET_ENGLISH, (uint)(int)verticalSpeed, NOTIFICATION_GROUPS.GROUP0, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 this.simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.AP_PANEL_VS_ON, (uint)(uint)1, NOTIFICATION_GROUPS.GROUP0, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             } else
             {
-                this.simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.KEY_AP_VS_VAR_SET_ENGLISH, (uint)(uint)verticalSpeed, NOTIFICATION_GROUPS.GROUP0, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
+                this.simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.KEY_AP_VS_VAR_SET_ENGLISH, (uint)(int)verticalSpeed, NOTIFICATION_GROUPS.GROUP0, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
         }
 

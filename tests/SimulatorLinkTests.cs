@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -30,6 +31,20 @@ namespace MSFS
             Assert.Equal(12.5, MSFS.Data.latitude);
             Assert.Equal(-3.25, MSFS.Data.longitude);
             Assert.Equal(1, MSFS.Data.enginesCount);
+        }
+
+        [Fact]
+        public void With_a_window_the_retry_runs_on_the_window_s_thread()
+        {
+            Environment.SetEnvironmentVariable("SIMCONNECT_AIRCRAFT", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+            using (var form = new Form())
+            {
+                var msfs = new MSFS(form.Handle);
+                int thread = 0;
+                msfs.OnConnectionChange += () => thread = Thread.CurrentThread.ManagedThreadId;
+                Assert.True(Pilot.Pump(() => thread != 0, 3000));
+                Assert.Equal(Thread.CurrentThread.ManagedThreadId, thread);
+            }
         }
     }
 }
